@@ -1,0 +1,7 @@
+namespace WelneLio.UI.Controls
+{
+    public interface IToggleContent
+    {
+        bool IsOn { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace WelneLio.UI.Controls
+{
+    public interface IViewPanel : IView
+    {
+        IEnumerable<IView> Children { get; }
+    }
+}

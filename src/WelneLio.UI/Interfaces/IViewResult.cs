@@ -1,0 +1,7 @@
+namespace WelneLio.UI.Controls
+{
+    public interface IViewResult<TResult>
+    {
+        TResult Result { get; }
+    }
+}

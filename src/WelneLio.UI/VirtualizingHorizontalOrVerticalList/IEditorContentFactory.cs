@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace WelneLio.UI.Controls
+{
+    public interface IEditorContentFactory
+    {
+        void AddPrefab(GameObject prefab);
+    }
+}

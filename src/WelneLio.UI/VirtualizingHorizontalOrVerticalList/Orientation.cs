@@ -1,0 +1,8 @@
+namespace WelneLio.UI.Controls
+{
+    public enum Orientation
+    {
+        Horizontal = 0,
+        Vertical = 1
+    }
+}
