@@ -32,6 +32,20 @@ namespace WelneLio.UI.Controls
 
         GameObject _view;
         public GameObject Content => _view;
+        protected override void SetData(object data)
+        {
+            _viewEventWrapper?.Dispose();
+            _viewEventWrapper = null;
+            if (_view != null)
+                Destroy(_view);
+
+            _view = CreateViewInternal(data);
+            _view.Enable(data);
+
+            var view = _view != null ? _view.GetComponent<CommonView>() : null;
+            if (view != null)
+                _viewEventWrapper = new ViewEventWrapper(view, _click.OnNext, _press.OnNext, _hold.OnNext, _shortClick.OnNext);
+        }
         protected virtual GameObject CreateViewInternal(object dataContext)
         {
             if (dataContext == null)

@@ -8,7 +8,7 @@ namespace WelneLio.UI.Controls
     {
         public static Dictionary<string, GameObject> CreatePrefabTables(this IContentFactory contentFactory)
         {
-            if (contentFactory.ContentPrefabs.Any(x => x == null))
+            if (contentFactory.ContentPrefabs?.Any(x => x == null) == true)
             {
                 throw new System.InvalidOperationException($"All Contents in ContentPrefabs must not be null");
             }

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Subjects;
 using GeneratedCommon.Common;
-using BrateVo.Unity.Support.Common;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace WelneLio.UI.Controls
 {
@@ -312,7 +310,7 @@ namespace WelneLio.UI.Controls
                 {
                     object item = items[i];
 
-                    ViewHolder viewHolder = this._owner.ViewHolder;
+                    ItemViewHolder viewHolder = this._owner.ViewHolder;
 
                     if (viewHolder.GetViewByViewModel(item) != null) continue;
 

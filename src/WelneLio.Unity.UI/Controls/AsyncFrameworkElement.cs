@@ -1,0 +1,6 @@
+namespace WelneLio.UI.Controls
+{
+    public class AsyncFrameworkElement : FrameworkElement
+    {
+    }
+}
