@@ -27,12 +27,13 @@ namespace WelneLio.UI.Tests
                 type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.SetValue(target, value);
         }
 
-        /// <summary>A prefab: an active object kept under an inactive holder, with a view of TView.</summary>
+        /// <summary>A prefab: an active object kept under an inactive holder, with a Button and a view of TView.</summary>
         protected GameObject Prefab<TView>(float height = 40) where TView : Component
         {
             var prefab = new GameObject(typeof(TView).Name);
             prefab.transform.SetParent(_prefabs.transform, false);
             prefab.AddComponent<LayoutElement>().preferredHeight = height;
+            prefab.AddComponent<Button>();
             prefab.AddComponent<TView>();
             return prefab;
         }
@@ -59,7 +60,19 @@ namespace WelneLio.UI.Tests
     {
         public bool IsOn { get; set; }
         public int ResetCount { get; private set; }
+        public int Rebinds { get; private set; }
         public void Reset() => ResetCount++;
+        public override void OnDataContextChanging() => Rebinds++;
+    }
+
+    public class OtherView : ItemView
+    {
+    }
+
+    public class Entry : WelneLio.Inventories.IIdentifiable
+    {
+        public Entry(string id) => Id = id;
+        public string Id { get; }
     }
 
     public class Item

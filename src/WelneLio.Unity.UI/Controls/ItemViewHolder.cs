@@ -25,7 +25,7 @@ namespace WelneLio.UI.Controls
 
         public GameObject Enable(object item)
         {
-            var index = item == null ? -1 : _hidden.FindIndex(x => x.ItemType == item.GetType() && x.View != null);
+            var index = item == null ? -1 : _hidden.FindLastIndex(x => x.ItemType == item.GetType() && x.View != null);
             GameObject view;
             if (index >= 0)
             {
