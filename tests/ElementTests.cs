@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -32,13 +31,6 @@ namespace WelneLio.UI.Tests
     public class ElementTests : SceneTest
     {
         static readonly TimeSpan Interval = TimeSpan.FromMilliseconds(10);
-
-        static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
-                Thread.Sleep(10);
-        }
 
         [Fact]
         public void DataBagValuesAreFoundFromBelowTheNearestFirstAndThroughTheRoot()

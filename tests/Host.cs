@@ -1,7 +1,9 @@
 // The host's part of the tests: a scene made as Unity makes one, and the caller's own item views.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using WelneLio.UI.Controls;
@@ -36,6 +38,14 @@ namespace WelneLio.UI.Tests
             prefab.AddComponent<Button>();
             prefab.AddComponent<TView>();
             return prefab;
+        }
+
+        /// <summary>Polls with a generous bound: these machines are noisy.</summary>
+        protected static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
+                Thread.Sleep(10);
         }
 
         /// <summary>What the stand-in's Debug.LogException wrote while the action ran.</summary>

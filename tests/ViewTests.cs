@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -23,13 +22,6 @@ namespace WelneLio.UI.Tests
             else
                 foreach (var handler in target.GetComponents<IPointerUpHandler>())
                     handler.OnPointerUp(data);
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
-                Thread.Sleep(10);
         }
 
         ContentControl NewContentControl(GameObject container)
