@@ -30,8 +30,6 @@ namespace UnityEngine
             set => m_LocalScale = value;
         }
 
-        public Transform GetChild(int index) => m_Children[index];
-
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
         public void SetParent(Transform parent, bool worldPositionStays)

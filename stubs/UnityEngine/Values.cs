@@ -26,7 +26,6 @@ namespace UnityEngine
         public bool Equals(Vector2 other) => this == other;
         public override bool Equals(object other) => other is Vector2 v && this == v;
         public override int GetHashCode() => (x, y).GetHashCode();
-        public override string ToString() => $"({x}, {y})";
     }
 
     public struct Vector3
