@@ -62,9 +62,12 @@ namespace WelneLio.UI.Controls
         public void Replace(IIdentifiable item)
         {
             var index = _shown.FindIndex(x => x.Item is IIdentifiable identifiable && identifiable.Id == item.Id);
-            if (index < 0)
-                return;
+            if (index >= 0)
+                Rebind(index, item);
+        }
 
+        void Rebind(int index, object item)
+        {
             var view = _shown[index].View;
             _shown[index] = (item, view);
             view.Enable(item);
@@ -103,9 +106,7 @@ namespace WelneLio.UI.Controls
                 }
                 else if (!Equals(_shown[i].Item, items[i]))
                 {
-                    var view = _shown[i].View;
-                    _shown[i] = (items[i], view);
-                    view.Enable(items[i]);
+                    Rebind(i, items[i]);
                 }
             }
 
