@@ -44,12 +44,11 @@ namespace UnityEngine
                 foreach (var behaviour in tree.OfType<MonoBehaviour>().Where(x => x.m_Awoken))
                     EngineLoop.Send(behaviour, "OnDestroy");
                 go.transform.Detach();
-                foreach (var t in go.GetComponentsInChildren<Transform>(true))
+                foreach (var component in tree)
                 {
-                    GameObject.s_All.Remove(t.gameObject);
-                    t.gameObject.m_Destroyed = true;
-                    foreach (var component in t.gameObject.m_Components)
-                        component.m_Destroyed = true;
+                    GameObject.s_All.Remove(component.gameObject);
+                    component.gameObject.m_Destroyed = true;
+                    component.m_Destroyed = true;
                 }
             }
             else if (obj is Component component && !(obj is Transform))
