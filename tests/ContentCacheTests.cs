@@ -58,13 +58,25 @@ namespace WelneLio.UI.Tests
         public async Task ContentCacheMapLoadsEachKeyOnce()
         {
             int loads = 0;
-            var map = new ContentCacheMap<string, ItemView>((key, ct) => { loads++; return Task.FromResult(_prefab.GetComponent<ItemView>()); }, _cacheLayer.transform);
+            var map = new ContentCacheMap<string, ItemView>(async (key, ct) =>
+            {
+                loads++;
+                if (key == "slow")
+                    await Task.Delay(Timeout.Infinite, ct);
+                return _prefab.GetComponent<ItemView>();
+            }, _cacheLayer.transform);
 
             var content = await map.GetContentAsync("a", _parent, CancellationToken.None);
             await map.GetContentAsync("a", _parent, CancellationToken.None);
             Assert.Equal(1, loads);
             Assert.Throws<InvalidOperationException>(() => map.ReleaseContent("b", content));
             await Assert.ThrowsAsync<TaskCanceledException>(() => map.GetContentAsync("a", _parent, new CancellationToken(true)));
+            using (var cts = new CancellationTokenSource())
+            {
+                var loading = map.GetContentAsync("slow", _parent, cts.Token);
+                cts.Cancel();
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => loading);
+            }
 
             await map.DisposeAsync();
             map.ReleaseContent("a", content);

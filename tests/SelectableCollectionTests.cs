@@ -21,6 +21,9 @@ namespace WelneLio.UI.Tests
 
             Assert.Equal(new int?[] { 2, 1 }, changes);
             Assert.Equal("b", items.SelectedItem);
+
+            ((ISelectableCollection)items).SelectedItem = "z";
+            Assert.Equal((null, null), (items.SelectedIndex, items.SelectedItem));
         }
 
         [Fact]
@@ -36,6 +39,7 @@ namespace WelneLio.UI.Tests
             IList items = new SelectableCollection<string>(new[] { "a", "b" });
 
             Assert.Equal((2, "b", 1, true), (items.Count, items[1], items.IndexOf("b"), items.Contains("a")));
+            Assert.Equal(-1, items.IndexOf("z"));
             Assert.Throws<NotSupportedException>(() => items.Add("c"));
             Assert.Throws<NotSupportedException>(() => items.Insert(0, "c"));
             Assert.Throws<NotSupportedException>(() => items.Remove("a"));

@@ -49,7 +49,7 @@ namespace WelneLio.UI.Cache
                     continue;
                 }
 
-                return task.Result.GetContent(parent);
+                return (await task).GetContent(parent);
             }
 
             throw new TaskCanceledException();

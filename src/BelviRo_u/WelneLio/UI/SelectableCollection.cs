@@ -36,8 +36,8 @@ namespace WelneLio.UI
       get { return SelectedItem; }
       set
       {
-        var index = _items.TakeWhile(x => !x.Equals((T)value)).Count();
-        SelectedIndex = index;
+        var index = Array.FindIndex(_items, x => x.Equals((T)value));
+        SelectedIndex = index < 0 ? (int?)null : index;
       }
     }
 
@@ -94,7 +94,7 @@ namespace WelneLio.UI
       throw new NotSupportedException();
     }
 
-    public int IndexOf(object value) => _items.TakeWhile(x => !x.Equals(value)).Count();
+    public int IndexOf(object value) => Array.FindIndex(_items, x => x.Equals(value));
 
     void IList.Insert(int index, object value)
     {
