@@ -40,6 +40,21 @@ namespace WelneLio.UI.Tests
             return prefab;
         }
 
+        /// <summary>Runs the action on this thread as Unity's main thread: with the engine's context installed.</summary>
+        protected static void OnMainThread(Action action)
+        {
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(EngineLoop.MainThread);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+
         /// <summary>Polls with a generous bound: these machines are noisy.</summary>
         protected static void WaitFor(Func<bool> condition)
         {

@@ -100,23 +100,34 @@ namespace WelneLio.UI.Tests
         }
 
         [Fact]
-        public void ALongPressIsAHoldAndItsClickNoShortClick()
+        public void ALongPressIsAHoldOnTheMainThreadAndItsClickNoShortClick()
         {
             var go = new GameObject("View");
             go.AddComponent<Button>();
-            var view = go.AddComponent<ItemView>();
+            ItemView view = null;
+            OnMainThread(() => view = go.AddComponent<ItemView>());
             SetField(view, "_holdSeconds", 0.05f);
             int holds = 0, clicks = 0, shortClicks = 0;
-            view.Hold.Subscribe(_ => Interlocked.Increment(ref holds));
+            Thread holdThread = null;
+            view.Hold.Subscribe(_ =>
+            {
+                holdThread = Thread.CurrentThread;
+                holds++;
+            });
             view.Click.Subscribe(_ => clicks++);
             view.ShortClick.Subscribe(_ => shortClicks++);
 
             Pointer(go, true);
-            WaitFor(() => holds > 0);
+            WaitFor(() =>
+            {
+                EngineLoop.RunFrame();
+                return holds > 0;
+            });
             Pointer(go, false);
             go.GetComponent<Button>().onClick.Invoke();
 
             Assert.Equal((1, 1, 0), (holds, clicks, shortClicks));
+            Assert.Same(Thread.CurrentThread, holdThread);
         }
 
         [Fact]

@@ -1,10 +1,12 @@
 // Stand-in for the Unity engine (UnityEngine), which no package registry serves.
 // Written from this project's callers: the object model, component messages and destruction only.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -250,8 +252,12 @@ namespace UnityEngine
     public static class EngineLoop
     {
         static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
+        static readonly MainThreadContext s_MainThread = new MainThreadContext();
 
-        /// <summary>Start for components not yet started, LateUpdate, the layout pass, then the next frame count.</summary>
+        /// <summary>The main thread's context, as Unity sets one: what is posted to it runs in the next RunFrame. The host installs it on its thread. Not Unity's API.</summary>
+        public static SynchronizationContext MainThread => s_MainThread;
+
+        /// <summary>Start for components not yet started, the work posted to MainThread, LateUpdate, the layout pass, then the next frame count.</summary>
         public static void RunFrame()
         {
             foreach (var behaviour in LiveBehaviours().Where(x => !x.m_Started).ToArray())
@@ -261,6 +267,7 @@ namespace UnityEngine
                 behaviour.m_Started = true;
                 Send(behaviour, "Start");
             }
+            s_MainThread.RunPosted();
             foreach (var behaviour in LiveBehaviours().ToArray())
             {
                 if (behaviour.m_Enabled && !behaviour.m_Destroyed)
@@ -297,6 +304,20 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+        }
+
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            readonly ConcurrentQueue<(SendOrPostCallback, object)> m_Posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state) => m_Posted.Enqueue((d, state));
+
+            /// <summary>Runs what was posted before this frame; what that posts waits for the next one.</summary>
+            public void RunPosted()
+            {
+                for (var count = m_Posted.Count; count > 0 && m_Posted.TryDequeue(out var posted); count--)
+                    posted.Item1(posted.Item2);
             }
         }
     }

@@ -50,12 +50,12 @@ namespace WelneLio.UI.Controls
             if (isPressed)
             {
                 _isHeld = false;
-                _holdTimer = Observable.Timer(TimeSpan.FromSeconds(_holdSeconds)).Subscribe(_ =>
+                _holdTimer = Observable.Timer(TimeSpan.FromSeconds(_holdSeconds)).Subscribe(_ => SynchronizationContext.PostIfNotCurrent(() =>
                 {
                     _isHeld = true;
                     if (IsEnabled)
                         _hold.OnNext(this);
-                });
+                }));
             }
 
             if (IsEnabled)
