@@ -12,8 +12,10 @@ namespace WelneLio.UI.Tests
     public class Ticker : TypedMonoBehaviour
     {
         public int Count;
+        public Thread LastThread;
         public void Every(TimeSpan interval, bool throws = false) => AddIntervalUpdate(() =>
         {
+            LastThread = Thread.CurrentThread;
             Interlocked.Increment(ref Count);
             if (throws)
                 throw new InvalidOperationException("tick failed");
@@ -94,18 +96,24 @@ namespace WelneLio.UI.Tests
         }
 
         [Fact]
-        public void IntervalUpdatesRunAtOnceThenEachIntervalUntilDestroyed()
+        public void IntervalUpdatesRunAtOnceThenEachIntervalOnTheMainThreadUntilDestroyed()
         {
             var ticker = new GameObject("Ticker").AddComponent<Ticker>();
 
-            ticker.Every(Interval);
+            OnMainThread(() => ticker.Every(Interval));
             Assert.Equal(1, ticker.Count);
-            WaitFor(() => ticker.Count >= 3);
+            WaitFor(() =>
+            {
+                EngineLoop.RunFrame();
+                return ticker.Count >= 3;
+            });
+            Assert.Same(Thread.CurrentThread, ticker.LastThread);
             UnityEngine.Object.Destroy(ticker.gameObject);
             int atDestroy = ticker.Count;
             Thread.Sleep(Interval * 10);
+            EngineLoop.RunFrame();
 
-            Assert.InRange(ticker.Count, 3, atDestroy + 1);
+            Assert.Equal(atDestroy, ticker.Count);
         }
 
         [Fact]

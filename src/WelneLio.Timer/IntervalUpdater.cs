@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Threading;
 
 namespace WelneLio.Timer
 {
@@ -30,12 +31,18 @@ namespace WelneLio.Timer
         }
 
         /// <summary>
-        /// Calls update every interval (first at once when isUpdatingFirst) until disposed or update answers Stop
+        /// Calls update every interval on the caller's context, if it has one (first at once when isUpdatingFirst),
+        /// until disposed or update answers Stop
         /// </summary>
         public static IDisposable Start(Func<IntervalUpdateOptions> update, TimeSpan interval, ErrorHandlingMethod errorHandling, bool isUpdatingFirst)
         {
             var subscription = new SingleAssignmentDisposable();
             var ticks = Observable.Interval(interval);
+            var context = SynchronizationContext.Current;
+            if (context != null)
+            {
+                ticks = ticks.ObserveOn(context);
+            }
             if (isUpdatingFirst)
             {
                 ticks = ticks.StartWith(-1L);
