@@ -56,9 +56,9 @@ namespace WelneLio.UI.Tests
         }
 
         [Fact]
-        public void ValreRiaTypesTheQueuedKeysAndSubmitsOnReturn()
+        public void SubmittableInputFieldTypesTheQueuedKeysAndSubmitsOnReturn()
         {
-            var field = new GameObject("Field").AddComponent<ValreRia>();
+            var field = new GameObject("Field").AddComponent<SubmittableInputField>();
             int submitted = 0;
             field.Submitted.Subscribe(_ => submitted++);
             field.ActivateInputField();
@@ -77,7 +77,7 @@ namespace WelneLio.UI.Tests
         [InlineData(RuntimePlatform.Android, "xy")]
         public void AfterAMouseDownHalfOfAnEvenNumberOfKeyDownsAreDummiesButOnMobile(RuntimePlatform platform, string text)
         {
-            var field = new GameObject("Field").AddComponent<ValreRia>();
+            var field = new GameObject("Field").AddComponent<SubmittableInputField>();
             field.ActivateInputField();
             Application.platform = platform;
             try

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ValreRia : InputField
+    public class SubmittableInputField : InputField
     {
         private List<Event> _eventsPool = new List<Event>();
         private Subject<Null> _submitted = new Subject<Null>();
