@@ -57,14 +57,12 @@ namespace WelneLio.UI.Cache
         static void DestroyCache(GameObject x)
         {
             if (x == null) return;
-            GameObject o = x.gameObject;
-            if (o == null) return;
-            Object.Destroy(o);
+            Object.Destroy(x);
         }
 
         GameObject CreateContent()
         {
-            var t = this._contentPrefab.gameObject.Create(this._cacheLayer);
+            var t = this._contentPrefab.Create(this._cacheLayer);
             t.SetActive(false);
             return t;
         }

@@ -82,7 +82,7 @@ namespace WelneLio.UI.Cache
                     return;
                 }
 
-                GeneratedCommon.Tasks.TaskExtensions.OnSuccess(task, x => { x.ReleaseContent(content); }).FireAndForget();
+                task.OnSuccess(x => { x.ReleaseContent(content); }).FireAndForget();
             }
         }
 

@@ -48,13 +48,13 @@ namespace WelneLio.UI.Cache
             }
             else
             {
-                ContentCache<TContentType> task;
-                if (this._cacheDictionary.TryGetValue(key, out task) == false)
+                ContentCache<TContentType> cacheData;
+                if (this._cacheDictionary.TryGetValue(key, out cacheData) == false)
                 {
                     throw new InvalidOperationException("Not construct ContentCache : " + key);
                 }
                 
-                task.ReleaseContent(content);
+                cacheData.ReleaseContent(content);
             }
         }
 

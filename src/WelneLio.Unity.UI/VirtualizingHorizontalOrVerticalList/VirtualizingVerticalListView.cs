@@ -113,9 +113,7 @@ namespace WelneLio.UI.Controls
 
                 if (prevHeight != height)
                 {
-                    float a = height;
-
-                    float diff = a - (prevHeight ?? DefaultContentSize);
+                    float diff = height - (prevHeight ?? DefaultContentSize);
                     this.HeightCache[item.Index] = height;
                     this._scrollRectContentSize += diff;
 
