@@ -3,11 +3,11 @@ namespace WelneLio.UI.Controls
     public enum CollectionResetMode
     {
         /// <summary>
-        /// Reset all event daily settings
+        /// On Reset, recreate all item views
         /// </summary>
         ResetAll = 0,
         /// <summary>
-        /// Reset when the Reset Event Data Context is different.
+        /// On Reset, rebind only the item views whose DataContext is different
         /// </summary>
         ResetIfDataContextChanged = 1,
     }

@@ -164,7 +164,7 @@ namespace WelneLio.UI.Controls
                             AddItemViews(_itemsSource);
                             break;
                         case CollectionResetMode.ResetIfDataContextChanged:
-                            // ItemsView は再利用し``たい```
+                            // ItemsView は再利用したい
                             ViewHolder.ResetIfDataContextChanged(_itemsSource);
                             OnItemsUpdated();
                             break;
