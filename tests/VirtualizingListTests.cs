@@ -87,6 +87,34 @@ namespace WelneLio.UI.Tests
         }
 
         [Fact]
+        public void OverscrollPastTheTopKeepsTheViewsAndAGrownViewportFillsBothEnds()
+        {
+            var list = VerticalList();
+            list.DataContext = Enumerable.Range(0, 1000).ToList();
+            Settle();
+
+            for (int top = -200; top <= -100; top += 50)
+            {
+                _scrollRect.content.anchoredPosition = new Vector2(0, top);
+                EngineLoop.RunFrame();
+            }
+            Assert.Equal(Enumerable.Range(0, 10), Indices(list));
+
+            for (int top = 100; top <= 4000; top += 100)
+            {
+                _scrollRect.content.anchoredPosition = new Vector2(0, top);
+                EngineLoop.RunFrame();
+            }
+            ((RectTransform)_scrollRect.viewport).sizeDelta = new Vector2(300, 800);
+            _scrollRect.content.anchoredPosition = new Vector2(0, 3800);
+            Settle();
+            var indices = Indices(list);
+            Assert.Equal(Enumerable.Range(indices.First(), indices.Length), indices);
+            Assert.InRange(indices.First(), 85, 95);
+            Assert.InRange(indices.Last(), 114, 116);
+        }
+
+        [Fact]
         public void TheMarginAddsItemsBeyondTheView()
         {
             var list = VerticalList(margin: 80);

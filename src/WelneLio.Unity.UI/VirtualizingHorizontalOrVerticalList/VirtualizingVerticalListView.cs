@@ -33,7 +33,7 @@ namespace WelneLio.UI.Controls
             get
             {
                 if (!base.CanUpdate) return false;
-                if (ScrollRectNormalized.y < 0f || ScrollRectNormalized.x > 1f) return false;
+                if (ScrollRectNormalized.y < 0f || ScrollRectNormalized.y > 1f) return false;
 
                 return true;
             }
@@ -290,7 +290,7 @@ namespace WelneLio.UI.Controls
                         foreach (VirtualizingItemInfo info in UpdateListItems(begin, end, items, true).Reverse())
                             yield return info;
                     }
-                    else if (range.Max > range.PrevMax)
+                    if (range.Max > range.PrevMax)
                     {
                         int begin = range.PrevMax + 1;
                         int end = range.Max;
