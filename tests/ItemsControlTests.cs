@@ -66,6 +66,16 @@ namespace WelneLio.UI.Tests
         }
 
         [Fact]
+        public void AnEditorAddsPrefabsAfterTheFirstToAControlWithoutPrefabs()
+        {
+            ((IEditorContentFactory)_control).AddPrefab(Prefab<ItemViewOfItem>());
+
+            _control.DataContext = new List<object> { new Item("a"), "b" };
+
+            Assert.Equal(new[] { typeof(ItemViewOfItem), typeof(ItemView) }, Views.Select(x => x.GetType()));
+        }
+
+        [Fact]
         public void FollowsAddAndRemoveOfTheSource()
         {
             var items = new ObservableCollection<string> { "a", "b" };

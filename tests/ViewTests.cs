@@ -60,6 +60,19 @@ namespace WelneLio.UI.Tests
         }
 
         [Fact]
+        public void AnEditorAddsPrefabsAfterTheFirstToAContentControlWithoutPrefabs()
+        {
+            var control = new GameObject("Content").AddComponent<ContentControl>();
+            SetField(control, "_contentContainer", new GameObject("Container"));
+            ((IEditorContentFactory)control).AddPrefab(Prefab<ItemView>());
+            ((IEditorContentFactory)control).AddPrefab(Prefab<ItemViewOfItem>());
+
+            control.DataContext = new Item("a");
+
+            Assert.NotNull(control.Content.GetComponent<ItemViewOfItem>());
+        }
+
+        [Fact]
         public void TrySetDatacontextSetsOnlyWhenTheComparerSaysItDiffers()
         {
             var control = NewContentControl(new GameObject("Container"));

@@ -23,7 +23,7 @@ namespace WelneLio.UI.Controls
             if (_contentPrefab == null)
                 _contentPrefab = prefab;
             else
-                _contentPrefabs = _contentPrefabs.Concat(new[] { prefab }).ToArray();
+                _contentPrefabs = (_contentPrefabs ?? Array.Empty<GameObject>()).Concat(new[] { prefab }).ToArray();
         }
 
         Dictionary<string, GameObject> PrefabTable => _prefabTable ?? (_prefabTable = this.CreatePrefabTables());

@@ -51,7 +51,7 @@ namespace WelneLio.UI.Controls
             if (_itemPrefab == null)
                 _itemPrefab = prefab;
             else
-                _itemPrefabs = _itemPrefabs.Concat(new[] { prefab }).ToArray();
+                _itemPrefabs = (_itemPrefabs ?? Array.Empty<GameObject>()).Concat(new[] { prefab }).ToArray();
         }
 
         public void ReplacePrefabs(GameObject prefab = null, GameObject[] prefabs = null)
