@@ -146,6 +146,43 @@ namespace WelneLio.UI.Tests
             Assert.Equal(new[] { "a", "x", "y" }, DataContexts);
         }
 
+        [Fact]
+        public void ResetIfDataContextChangedGivesANullItemNoViewAndKeepsTheOthersInPlace()
+        {
+            SetField(_control, "_collectionResetMode", CollectionResetMode.ResetIfDataContextChanged);
+            var items = new ResettableList<string> { "a" };
+            _control.DataContext = items;
+
+            items.ResetTo("a", null, "b");
+            var views = Views;
+            items.ResetTo("a", null, "b");
+
+            Assert.Equal(new[] { "a", "b" }, DataContexts);
+            Assert.Equal(views, Views);
+            Assert.Equal(new[] { 1, 1 }, views.Select(x => x.Rebinds));
+        }
+
+        class PlaceholderItemsControl : ItemsControl
+        {
+            protected override GameObject CreateViewInternal(object dataContext) => base.CreateViewInternal(dataContext ?? "");
+        }
+
+        [Fact]
+        public void AViewMadeForANullItemIsHiddenAndKeptLikeAnyOther()
+        {
+            var control = new GameObject("Placeholders").AddComponent<PlaceholderItemsControl>();
+            SetField(control, "_itemsContainer", _container);
+            SetField(control, "_itemPrefab", _prefab);
+            control.DataContext = new List<string> { "a", null };
+            var views = control.Items.ToArray();
+            Assert.Equal(2, views.Length);
+
+            control.DataContext = new List<string>();
+
+            Assert.Empty(control.Items);
+            Assert.All(views, x => Assert.False(x.activeSelf));
+        }
+
         [Theory]
         [InlineData(ItemRecyclingMode.Recycling, false, false)]
         [InlineData(ItemRecyclingMode.ClearWhenEmpty, false, true)]

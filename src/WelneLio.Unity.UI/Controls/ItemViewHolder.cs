@@ -56,7 +56,7 @@ namespace WelneLio.UI.Controls
             var shown = _shown[index];
             _shown.RemoveAt(index);
             shown.View.Disable();
-            _hidden.Add((shown.Item.GetType(), shown.View));
+            _hidden.Add((shown.Item?.GetType(), shown.View));
         }
 
         public void Replace(IIdentifiable item)
@@ -95,22 +95,29 @@ namespace WelneLio.UI.Controls
 
         /// <summary>
         /// View は再利用し、その位置のアイテムと DataContext が違うものだけ設定し直す
+        /// createView が View を返さないアイテムは位置に数えず、null には (Enable と同じく) 表示中の View を引き継がせない
         /// </summary>
         public void ResetIfDataContextChanged(IList items)
         {
+            var index = 0;
             for (var i = 0; i < items.Count; i++)
             {
-                if (i >= _shown.Count)
+                if (index >= _shown.Count)
                 {
-                    Enable(items[i]);
+                    if (Enable(items[i]) != null)
+                        index++;
                 }
-                else if (!Equals(_shown[i].Item, items[i]))
+                else if (Equals(_shown[index].Item, items[i]))
                 {
-                    Rebind(i, items[i]);
+                    index++;
+                }
+                else if (items[i] != null)
+                {
+                    Rebind(index++, items[i]);
                 }
             }
 
-            while (_shown.Count > items.Count)
+            while (_shown.Count > index)
             {
                 DisableAt(_shown.Count - 1);
             }
