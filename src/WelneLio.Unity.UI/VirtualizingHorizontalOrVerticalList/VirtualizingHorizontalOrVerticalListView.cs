@@ -28,9 +28,11 @@ namespace WelneLio.UI.Controls {
 
         public LayoutElement LayoutElement {
             get {
-                return this._layoutElement ??
-                       this.GetComponent<LayoutElement>() ??
-                       this.ItemsContainerTransform.gameObject.AddComponent<LayoutElement>();
+                if (this._layoutElement == null)
+                    this._layoutElement = this.GetComponent<LayoutElement>();
+                if (this._layoutElement == null)
+                    this._layoutElement = this.ItemsContainerTransform.gameObject.AddComponent<LayoutElement>();
+                return this._layoutElement;
             }
         }
 
