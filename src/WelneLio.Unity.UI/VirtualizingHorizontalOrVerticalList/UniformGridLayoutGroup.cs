@@ -9,7 +9,7 @@ namespace WelneLio.UI.Controls {
                                          !Application.isPlaying;
 
         private IGridCell[] _cells;
-        private int _lastUpdateFrameCount;
+        private int _lastUpdateFrameCount = -1;
 
         internal void AddUpdateCells(IGridCell[] cells) {
             if (cells.Length == 0)
