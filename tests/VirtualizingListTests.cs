@@ -13,7 +13,7 @@ namespace WelneLio.UI.Tests
         readonly GameObject _content = new GameObject("Content");
 
         /// <summary>A ScrollRect with a viewport whose content is the list's own object, carrying the layout group.</summary>
-        T List<T, TLayout>(float width, float height) where T : LayoutSelector where TLayout : LayoutGroup
+        T List<T, TLayout>(float width, float height, bool started) where T : LayoutSelector where TLayout : LayoutGroup
         {
             var viewport = new GameObject("Viewport");
             viewport.transform.SetParent(_scrollRect.transform, false);
@@ -25,13 +25,14 @@ namespace WelneLio.UI.Tests
             var list = _content.AddComponent<T>();
             SetField(list, "_itemsContainer", _content);
             SetField(list, "_itemPrefab", Prefab<ItemView>());
-            EngineLoop.RunFrame();
+            if (started)
+                EngineLoop.RunFrame();
             return list;
         }
 
         VirtualizingVerticalListView VerticalList(float defaultContentSize = 40, float margin = 0)
         {
-            var list = List<VirtualizingVerticalListView, VirtualizingVerticalLayoutGroup>(300, 400);
+            var list = List<VirtualizingVerticalListView, VirtualizingVerticalLayoutGroup>(300, 400, true);
             SetField(list, "_defaultContentSize", defaultContentSize);
             SetField(list, "_margin", margin);
             return list;
@@ -139,9 +140,9 @@ namespace WelneLio.UI.Tests
             Assert.Empty(list.Items);
         }
 
-        VirtualizingGridListView Grid(Orientation orientation, GridLayoutGroup.Constraint constraint, int constraintCount, float width, float height)
+        VirtualizingGridListView Grid(Orientation orientation, GridLayoutGroup.Constraint constraint, int constraintCount, float width, float height, bool started = true)
         {
-            var grid = List<VirtualizingGridListView, UniformGridLayoutGroup>(width, height);
+            var grid = List<VirtualizingGridListView, UniformGridLayoutGroup>(width, height, started);
             SetField(grid, "_orientation", orientation);
             grid.Layout.constraint = constraint;
             grid.Layout.constraintCount = constraintCount;
@@ -166,6 +167,17 @@ namespace WelneLio.UI.Tests
             Settle();
             Assert.Equal(Enumerable.Range(3 * 7, 3 * 10), Indices(grid));
             Assert.Equal(new Vector2(250, -1650), Position(grid, 50));
+        }
+
+        [Fact]
+        public void AGridBoundBeforeItsFirstFrameShowsItsFirstRows()
+        {
+            var grid = Grid(Orientation.Vertical, GridLayoutGroup.Constraint.FixedColumnCount, 3, 300, 400, started: false);
+
+            grid.DataContext = Enumerable.Range(0, 100).ToList();
+            Settle();
+
+            Assert.Equal(Enumerable.Range(0, 3 * (4 + 2 * 3)), Indices(grid));
         }
 
         [Fact]

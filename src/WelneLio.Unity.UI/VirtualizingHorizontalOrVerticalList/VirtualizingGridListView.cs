@@ -145,7 +145,8 @@ namespace WelneLio.UI.Controls {
         // View更新処理
         private void UpdateItems() {
             if (this == null ||
-                !this.gameObject.activeInHierarchy) {
+                !this.gameObject.activeInHierarchy ||
+                this._cells == null) {
                 return;
             }
 
@@ -224,7 +225,7 @@ namespace WelneLio.UI.Controls {
         private class GridCellPool {
             private readonly List<GridCell> _cells = new List<GridCell>();
             private Orientation _orientation;
-            private int _min, _max;
+            private int _min = -1, _max = -1;
             private readonly ItemViewHolder _viewHolder;
 
             internal IEnumerable<IGridCell> GetAvailableCells() => this._cells.Where(x => !x.IsEmpty)
