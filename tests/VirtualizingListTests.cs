@@ -13,7 +13,7 @@ namespace WelneLio.UI.Tests
         readonly GameObject _content = new GameObject("Content");
 
         /// <summary>A ScrollRect with a viewport whose content is the list's own object, carrying the layout group.</summary>
-        T List<T, TLayout>(float width, float height, bool started) where T : LayoutSelector where TLayout : LayoutGroup
+        T List<T, TLayout>(float width, float height, bool started = true) where T : LayoutSelector where TLayout : LayoutGroup
         {
             var viewport = new GameObject("Viewport");
             viewport.transform.SetParent(_scrollRect.transform, false);
@@ -32,7 +32,7 @@ namespace WelneLio.UI.Tests
 
         VirtualizingVerticalListView VerticalList(float defaultContentSize = 40, float margin = 0)
         {
-            var list = List<VirtualizingVerticalListView, VirtualizingVerticalLayoutGroup>(300, 400, true);
+            var list = List<VirtualizingVerticalListView, VirtualizingVerticalLayoutGroup>(300, 400);
             SetField(list, "_defaultContentSize", defaultContentSize);
             SetField(list, "_margin", margin);
             return list;
